@@ -5,12 +5,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using Vector.LANLAREL.CommonControls.Collections;
-using Vector.Diagnostics.CommonControls;
-using Vector.LANLAREL.CommonControls.Properties;
-using Vector.LANLAREL.CommonControls.Controls.VListView;
 using System.Windows.Forms.VisualStyles;
 using System.Linq;
-using Vector.LANLAREL.Components.ContextMenu;
 
 namespace Vector.LANLAREL.CommonControls
 {
