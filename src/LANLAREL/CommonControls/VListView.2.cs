@@ -48,8 +48,8 @@ namespace Vector.LANLAREL.CommonControls
 
         public const Int32 TTM_ADDTOOL = 0x0432;
         public const Int32 TTM_DELTOOL = 0x0433;
-        public const Int32 TTM_TRACKPOSITION = 0x042A;
-        public const Int32 TTM_TRACKACTIVATE = 0x0421;
+        public const Int32 TTM_TRACKPOSITION = 0x0412;
+        public const Int32 TTM_TRACKACTIVATE = 0x0411;
 
         public const Int32 SWP_NOSIZE = 0x0001;
         public const Int32 SWP_NOMOVE = 0x0002;
@@ -154,6 +154,7 @@ namespace Vector.LANLAREL.CommonControls
 
             CreateParams cp = new CreateParams();
             cp.ClassName = "tooltips_class32";
+            cp.Caption = string.Empty;
             // WS_POPUP combined with TTS_NOPREFIX, so an ampersand in header text is shown
             // literally instead of being treated as a mnemonic.
             cp.Style = unchecked((int)(0x80000000 | 0x00000002));
