@@ -113,7 +113,6 @@ namespace CommonControls.Tests
         public void OnInitRaisesVControlLoaded()
         {
             VListView list = CreateList();
-            list.Columns.Add(new VColumnHeader { Text = "City", ToolTip = "Sorted by town" });
             bool loaded = false;
             list.VControlLoaded += (sender, e) => loaded = true;
 
