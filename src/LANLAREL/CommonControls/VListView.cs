@@ -256,8 +256,10 @@ namespace Vector.LANLAREL.CommonControls
 
 		protected override void WndProc(ref System.Windows.Forms.Message msg)
 		{
-			// Pass the message to the control first.
-			base.WndProc(ref msg);
+			// Pass the message to the control first, except WM_WINDOWPOSCHANGING, which is passed
+			// once the last column is resized.
+			if (msg.Msg != WM_WINDOWPOSCHANGING)
+				base.WndProc(ref msg);
 
 			int message;
 			message = msg.Msg;
@@ -265,7 +267,7 @@ namespace Vector.LANLAREL.CommonControls
 			switch (message)
 			{
 				case WM_WINDOWPOSCHANGING:
-					// Resizes the last column before the message is passed to the control again.
+					// Resizes the last column before the message is passed to the control.
 					this.HandleWindowPosChanging(ref msg);
 					// Pass the message to the control.
 					base.WndProc(ref msg);
@@ -299,8 +301,9 @@ namespace Vector.LANLAREL.CommonControls
 					}
 					break;
 				case WM_HSCROLL:
-					// ToInt32 throws on 64-bit if WParam exceeds the int range.
-					wParam = msg.WParam.ToInt32();
+					// ToInt64 first, since ToInt32 throws on 64-bit once the position in the high
+					// word reaches 0x8000; the cast keeps the low 32 bits.
+					wParam = (int)msg.WParam.ToInt64();
 					if (this.HScrollChanged != null)
 					{
 						this.HScrollChanged(this, new ScrollEventArgs(
@@ -309,7 +312,7 @@ namespace Vector.LANLAREL.CommonControls
 					}
 					break;
 				case WM_VSCROLL:
-					wParam = msg.WParam.ToInt32();
+					wParam = (int)msg.WParam.ToInt64();
 					if (this.GridLines)
 						FixGridlineDrawingBug(GetEventType(LOWORD(wParam)));
 					if (this.VScrollChanged != null)
@@ -368,7 +371,8 @@ namespace Vector.LANLAREL.CommonControls
 			TextFormatFlags flags;
 
 			// Fill the area below the list view.
-			g.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
+			using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+				g.FillRectangle(backBrush, this.ClientRectangle);
 
 			drawBounds = this.ClientRectangle;
 
@@ -447,8 +451,9 @@ namespace Vector.LANLAREL.CommonControls
 			for (int i = 0; i < freeSpaceFillingColumnIndex; i++)
 				sumOfOtherColumnWidths += this.Columns[i].Width;
 
-			// If the other columns already exceed the width, this gives a negative or zero width.
-			this.Columns[freeSpaceFillingColumnIndex].Width = listViewWitdh - sumOfOtherColumnWidths;
+			// If the other columns already exceed the width, the column shrinks to zero width, not
+			// to a negative one, since -1 and -2 would auto-size it.
+			this.Columns[freeSpaceFillingColumnIndex].Width = Math.Max(0, listViewWitdh - sumOfOtherColumnWidths);
 		}
 
 		/// <summary>
