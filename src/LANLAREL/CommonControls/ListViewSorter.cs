@@ -43,6 +43,10 @@ namespace Vector.LANLAREL.CommonControls
 		[DllImport("user32.dll")]
 		public static extern IntPtr SendMessage(IntPtr hWnd, uint msg, uint wParam, uint lParam);
 
+		// The Win32 API function to call with a handle, which is 64 bits wide in a 64-bit process;
+		[DllImport("user32.dll")]
+		public static extern IntPtr SendMessage(IntPtr hWnd, uint msg, uint wParam, IntPtr lParam);
+
 		// The Win32 API function to call for Column parameters;
 		[DllImport("User32", CharSet = CharSet.Auto)]
 		public static extern IntPtr SendMessage(IntPtr hWnd, uint msg, uint wParam, ref LVCOLUMN lParam);
@@ -100,6 +104,9 @@ namespace Vector.LANLAREL.CommonControls
 
 				if (this.listview != null)
 					this.listview.ColumnClick += new ColumnClickEventHandler(this.listview_ColumnClick);
+
+				// Attaches an image list that was assigned before the ListView.
+				SetColumnHeaderImageList();
 			}
 		}
 
@@ -139,8 +146,7 @@ namespace Vector.LANLAREL.CommonControls
 			set 
 			{ 
 				this.imageList = value;
-				// Applies at once only if ListView is already set. An image list assigned earlier
-				// is not attached when ListView is set later.
+				// Applies at once if ListView is already set, else when ListView is set.
 				SetColumnHeaderImageList();
 			}
 		}
@@ -328,7 +334,7 @@ namespace Vector.LANLAREL.CommonControls
 				// Get the handle to the list view header
 				hHeader = SendMessage(listview.Handle, LVM_GETHEADER, 0, 0);
 				// Associate the image list with the list view header
-				SendMessage(hHeader, HDM_SETIMAGELIST, 0, (uint)(int)imageList.Handle);
+				SendMessage(hHeader, HDM_SETIMAGELIST, 0, imageList.Handle);
 			}
 			catch
 			{
