@@ -247,9 +247,10 @@ namespace Vector.LANLAREL.CommonControls
         #region COLUMNINDEXCALCULATIONfromPOINT
         /// <summary>
         /// Columns are walked in collection order, adding up their widths until the running total
-        /// reaches the cursor's X. For example, widths 100 and 50 with X=120 give index 1. It
-        /// returns -1 when the point lies to the right of the last column. Scroll offset and
-        /// display order are not taken into account.
+        /// exceeds the cursor's X, since an X equal to the total is the next column's first pixel.
+        /// For example, widths 100 and 50 with X=120 give index 1. It returns -1 when the point
+        /// lies to the right of the last column. Scroll offset and display order are not taken
+        /// into account.
         /// </summary>
         public int GetColumnIndex(Point cursorPos)
         {
@@ -262,7 +263,7 @@ namespace Vector.LANLAREL.CommonControls
             {
                 iCurrentWidth += parent.Columns[index].Width;
 
-                if (point.X <= iCurrentWidth)
+                if (point.X < iCurrentWidth)
                 {
                     return index;
                 }
