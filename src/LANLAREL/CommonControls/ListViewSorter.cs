@@ -184,7 +184,7 @@ namespace Vector.LANLAREL.CommonControls
 
 			// Throws if column is outside Columns.
 			if (comparercollection.ContainsKey(this.listview.Columns[column].Text))
-				comparer = (ISortComparer)comparercollection[this.listview.Columns[column].Text];
+				comparer = comparercollection[this.listview.Columns[column].Text];
 			else
 				comparer = new StringComparer();
 
@@ -254,7 +254,7 @@ namespace Vector.LANLAREL.CommonControls
 						lvcolumn.mask = LVCF_FMT;
 						lvcolumn.fmt = LVCFMT_LEFT;
 						lvcolumn.iImage = 0;
-						lvcolumn.pszText = (IntPtr)0;
+						lvcolumn.pszText = IntPtr.Zero;
 						lvcolumn.cchTextMax = 0;
 						lvcolumn.cx = 0;
 						lvcolumn.iSubItem = 0;
@@ -279,7 +279,7 @@ namespace Vector.LANLAREL.CommonControls
 					// Keeps the alignment and puts the image to the right of the header text.
 					lvc.fmt = existingFormat | LVCFMT_IMAGE | LVCFMT_BITMAP_ON_RIGHT;
 					lvc.iImage = this.imageList.Images.IndexOfKey(ImageKey);
-					lvc.pszText = (IntPtr)0;
+					lvc.pszText = IntPtr.Zero;
 					lvc.cchTextMax = 0;
 					lvc.cx = 0;
 					lvc.iSubItem = 0;

@@ -169,13 +169,13 @@ namespace Vector.LANLAREL.CommonControls
 		private static int HIWORD(int n) 
 		{
 			// The upper 16 bits of a message parameter, e.g. 0x00050003 gives 5.
-			return (int)((n >> 16) & 0xffff);
+			return (n >> 16) & 0xffff;
 		}
         
 		private static int LOWORD(int n)
 		{
 			// The lower 16 bits, e.g. 0x00050003 gives 3.
-			return (int)(n & 0xffff);
+			return n & 0xffff;
 		}
 
 		#endregion 
@@ -205,7 +205,7 @@ namespace Vector.LANLAREL.CommonControls
 			item.iItem = itemIndex;
 			item.iSubItem = subItemIndex;
 			item.iImage = imageIndex;
-			IntPtr result = SendMessageLVI(this.Handle, LVM_SETITEM, 0, ref item);
+			SendMessageLVI(this.Handle, LVM_SETITEM, 0, ref item);
 		}
 
 		public void SetUserInformation(string strMessage, Font font, Color clr)
@@ -261,10 +261,7 @@ namespace Vector.LANLAREL.CommonControls
 			if (msg.Msg != WM_WINDOWPOSCHANGING)
 				base.WndProc(ref msg);
 
-			int message;
-			message = msg.Msg;
-
-			switch (message)
+			switch (msg.Msg)
 			{
 				case WM_WINDOWPOSCHANGING:
 					// Resizes the last column before the message is passed to the control.
@@ -296,7 +293,7 @@ namespace Vector.LANLAREL.CommonControls
 							}
 
 							// Marks the message as handled.
-							msg.Result = (IntPtr)0;
+							msg.Result = IntPtr.Zero;
 						}
 					}
 					break;
@@ -342,7 +339,7 @@ namespace Vector.LANLAREL.CommonControls
 								g.Dispose();
 							}
 
-							msg.Result = (IntPtr)0;
+							msg.Result = IntPtr.Zero;
 						}
 					}
 					break;

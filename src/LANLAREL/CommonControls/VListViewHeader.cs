@@ -157,7 +157,7 @@ namespace Vector.LANLAREL.CommonControls
             cp.Caption = string.Empty;
             // WS_POPUP combined with TTS_NOPREFIX, so an ampersand in header text is shown
             // literally instead of being treated as a mnemonic.
-            cp.Style = unchecked((int)(0x80000000 | 0x00000002));
+            cp.Style = WS_POPUP | TTS_NOPREFIX;
             cp.Parent = this.Handle;
 
             mToolTip.CreateHandle(cp);
@@ -176,7 +176,7 @@ namespace Vector.LANLAREL.CommonControls
             ti.cbSize = Marshal.SizeOf(ti);
             // A tracked, absolutely positioned tool, so the tooltip shows where TTM_TRACKPOSITION
             // puts it rather than following the system's own placement.
-            ti.uFlags = (int)(VListViewHeader.TTF_TRACK | VListViewHeader.TTF_ABSOLUTE | VListViewHeader.TTF_IDISHWND);
+            ti.uFlags = VListViewHeader.TTF_TRACK | VListViewHeader.TTF_ABSOLUTE | VListViewHeader.TTF_IDISHWND;
             ti.hwnd = this.Handle;
             ti.lpszText = strToolTip;
             GetClientRect(this.Handle, ref ti.rect);
@@ -198,7 +198,7 @@ namespace Vector.LANLAREL.CommonControls
                 GetCursorPos(out point);
                 // Puts the tip 10 pixels right of and below the cursor so it does not sit under
                 // the pointer.
-                WinAPI.SendMessage(mToolTip.Handle, TTM_TRACKPOSITION, (IntPtr)0, MakeLParam(point.X + 10, point.Y + 10));
+                WinAPI.SendMessage(mToolTip.Handle, TTM_TRACKPOSITION, IntPtr.Zero, MakeLParam(point.X + 10, point.Y + 10));
             }
         }
 
@@ -226,7 +226,7 @@ namespace Vector.LANLAREL.CommonControls
         /// </summary>
         internal static IntPtr MakeLParam(int lo, int hi)
         {
-            return (IntPtr)((Int16)hi << 16 | (lo & (int)0xFFFF));
+            return (IntPtr)((Int16)hi << 16 | (lo & 0xFFFF));
         }
 
         #region API
