@@ -454,7 +454,7 @@ namespace Vector.LANLAREL.CommonControls
 		}
 
 		/// <summary>
-		/// Forces а repaint of the listview, will call Update() on each Columns's header as if its width has been changed
+		/// Forces a repaint of the listview, will call Update() on each Columns's header as if its width has been changed
 		/// </summary>        
 		public void ForceRepaint()
 		{
