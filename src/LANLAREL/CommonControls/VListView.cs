@@ -355,11 +355,6 @@ namespace Vector.LANLAREL.CommonControls
 		/// </summary>
 		protected void PaintUserInformation(Graphics g)
 		{
-			const int LVM_FIRST = 0x1000;
-			const int LVM_GETHEADER = LVM_FIRST + 31;
-			const int LVM_GETSUBITEMRECT = LVM_FIRST + 56;
-			const int LVIR_BOUNDS = 0;
-
 			RECT columnHeaderBounds;
 			IntPtr hColHeader;
 			RECT TempRect;
