@@ -433,7 +433,7 @@ namespace Vector.LANLAREL.CommonControls
 			}
 		}
 
-		void ResizeFreeSpaceFillingColumns(int listViewWitdh)
+		void ResizeFreeSpaceFillingColumns(int listViewWidth)
 		{
 			// The last column absorbs whatever the others leave. With no columns it does nothing.
 			int freeSpaceFillingColumnIndex = this.Columns.Count - 1;
@@ -445,7 +445,7 @@ namespace Vector.LANLAREL.CommonControls
 
 			// If the other columns already exceed the width, the column shrinks to zero width, not
 			// to a negative one, since -1 and -2 would auto-size it.
-			this.Columns[freeSpaceFillingColumnIndex].Width = Math.Max(0, listViewWitdh - sumOfOtherColumnWidths);
+			this.Columns[freeSpaceFillingColumnIndex].Width = Math.Max(0, listViewWidth - sumOfOtherColumnWidths);
 		}
 
 		/// <summary>
